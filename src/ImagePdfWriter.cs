@@ -99,9 +99,8 @@ namespace PDFKitProWpf
 
             using (FileStream stream = new FileStream(outputPath, FileMode.Create, FileAccess.Write))
             {
-                // The second line holds bytes above 127 so tools treat the file as binary;
-                // Encoding.ASCII turns them into question marks.
-                byte[] header = Encoding.ASCII.GetBytes("%PDF-1.4\n%âãÏÓ\n");
+                // The second line holds bytes above 127 so tools treat the file as binary.
+                byte[] header = Encoding.GetEncoding("ISO-8859-1").GetBytes("%PDF-1.4\n%âãÏÓ\n");
                 stream.Write(header, 0, header.Length);
                 var offsets = new List<long> { 0 };
                 foreach (var obj in objects)

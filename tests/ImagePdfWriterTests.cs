@@ -36,8 +36,10 @@ namespace PDFKitProWpf.Tests
 
             ImagePdfWriter.Create(new List<string> { wide, tall }, output);
 
-            var text = Encoding.Latin1.GetString(File.ReadAllBytes(output));
-            Assert.StartsWith("%PDF-1.4\n", text);
+            var bytes = File.ReadAllBytes(output);
+            var text = Encoding.Latin1.GetString(bytes);
+            Assert.StartsWith("%PDF-1.4\n%", text);
+            Assert.All(new ArraySegment<byte>(bytes, 10, 4), b => Assert.True(b > 127));
             Assert.Contains("/Kids [5 0 R 8 0 R] /Count 2", text);
             Assert.Contains("3 0 obj\n<< /Type /XObject /Subtype /Image /Width 1000 /Height 500", text);
             Assert.Contains("6 0 obj\n<< /Type /XObject /Subtype /Image /Width 300 /Height 900", text);

@@ -50,7 +50,8 @@ namespace PDFKitProWpf.Tests
             for (int number = 1; number <= 8; number++)
             {
                 var offset = int.Parse(lines[2 + number].Substring(0, 10));
-                Assert.Equal(number + " 0 obj\n", text.Substring(offset, (number + " 0 obj\n").Length));
+                var objectLine = number + " 0 obj\n";
+                Assert.Equal(objectLine, text.Substring(offset, objectLine.Length));
             }
         }
 

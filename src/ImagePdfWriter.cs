@@ -84,7 +84,7 @@ namespace PDFKitProWpf
                     byte[] contentBytes = Encoding.ASCII.GetBytes(content);
                     int contentObj = addBinary(Encoding.ASCII.GetBytes("<< /Length " + contentBytes.Length + " >>\nstream\n")
                         .Concat(contentBytes).Concat(Encoding.ASCII.GetBytes("endstream\n")).ToArray());
-                    int pageObj = addText("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842" +
+                    int pageObj = addText("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 " + pageWidth + " " + pageHeight +
                         "] /Resources << /XObject << /Im0 " + imageObj +
                         " 0 R >> >> /Contents " + contentObj + " 0 R >>\n");
                     pageObjects.Add(pageObj);
